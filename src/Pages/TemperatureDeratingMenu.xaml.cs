@@ -1,0 +1,57 @@
+using CommunityToolkit.Maui.Behaviors;
+using ZennoRa.Components;
+using ZennoRa.Services.TemperatureDerating;
+
+namespace ZennoRa.Pages;
+
+public partial class TemperatureDeratingMenu : ContentPage
+{
+
+    private List<TemperatureDeratingMenuItem> items = new List<TemperatureDeratingMenuItem>(){
+		             new TemperatureDeratingMenuItem("Inverter / Chargers", 0),
+                     new TemperatureDeratingMenuItem("Inverters", 1),
+                     new TemperatureDeratingMenuItem("Chargers", 2)
+		};
+
+	public TemperatureDeratingMenu()
+	{
+        // Hides the NavigationPage bar so only the custom Header (title and back button) shows,
+        // and it must be set before the page is shown.
+        NavigationPage.SetHasNavigationBar(this, false);
+        InitializeComponent();
+
+        InitializeMenuItems();
+	}
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        Header.OnContentPageAppeared();
+    }
+
+    #region private methods
+
+    private void InitializeMenuItems()
+    {
+        // Clearing first keeps repeated calls from stacking duplicate views.
+        MenuItemsList.Children.Clear();
+
+        foreach(var item in items)
+        {
+            var view = new TemperatureDeratingMenuItemView(item);
+            // Each view gets its own subscription, so every tap raises this page's handler once.
+            view.MenuItemTapped += OnMenuItemTapped;
+
+            MenuItemsList.Children.Add(view);
+        }
+    }
+
+    private void OnMenuItemTapped(object sender, TemperatureDeratingMenuItem.TemperatureDeratingMenuItemTappedEventArgs eventArgs)
+    {
+        // The push is not awaited, so a fast double tap can open two pages.
+        Navigation.PushAsync(new TemperatureDerating(eventArgs.Item), false);
+    }
+
+    #endregion
+
+}

@@ -1,0 +1,9 @@
+namespace ZennoRa.Services.LedCodes
+{
+	public class LedCodesService
+	{
+		public LedCodesService()
+		{
+		}
+	}
+}
