@@ -5,8 +5,10 @@ using ZennoRa.Services.Database;
 using Sentry.Maui;
 using ZXing.Net.Maui.Controls;
 using Mopups.Hosting;
+#if ANDROID
 using ZennoRa.Handlers;
 using ZennoRa.Renderers;
+#endif
 using ZennoRa.Components.CustomSlider;
 
 namespace ZennoRa
@@ -37,10 +39,14 @@ namespace ZennoRa
                 {
                     // Applies the borderless entry mapping before the custom slider renderer is
                     // registered.
+#if ANDROID
                     CustomEntryHandler.RemoveBorders();
                     handlers.AddCompatibilityRenderer(typeof(CustomSlider), typeof(CustomSliderRenderer));
+#endif
                 })
+#if ANDROID
                 .UseMauiCompatibility()
+#endif
                 .ConfigureMopups()
                 .ConfigureFonts(fonts =>
                 {

@@ -10,7 +10,6 @@ using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Accessibility;
 using Microsoft.Maui.Converters;
 using Microsoft.Maui.Layouts;
-using CommunityToolkit.Maui.Layouts;
 using Microsoft.Maui.Devices;
 using ZennoRa.Components.Leds;
 
@@ -135,8 +134,8 @@ namespace ZennoRa.Components
                     Children.Add(display);
                     displays.Add(display);
 
-                    SetColumn(display, i >= 4 ? 1 : 0);
-                    SetRow(display, i < 4 ? i : i - 4);
+                    Grid.SetColumn(display, i >= 4 ? 1 : 0);
+                    Grid.SetRow(display, i < 4 ? i : i - 4);
                 }
             }
         }
@@ -338,7 +337,7 @@ namespace ZennoRa.Components
                 // ellipse for a display that has never been selected.
                 ellipse = ellipseC;
 
-                var image = new ZennoRa.Controls.Icon()
+                var image = new ZennoRa.Components.Icon()
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,

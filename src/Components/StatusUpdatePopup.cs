@@ -1,11 +1,8 @@
-using CommunityToolkit.Maui.Extensions;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using Mopups.Pages;
 using Mopups.Services;
-using ZennoRa.Platforms.Android.Controls;
 using ZennoRa.Services;
-using ZennoRa.Views;
 using Font = Microsoft.Maui.Font;
 using Label = Microsoft.Maui.Controls.Label;
 

@@ -1,4 +1,3 @@
-using ZennoRa.Helper;
 
 namespace ZennoRa.Components;
 

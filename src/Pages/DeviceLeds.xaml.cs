@@ -4,6 +4,7 @@ using Json;
 using PelleDex.Modules.LedCodes.Models;
 using ZennoRa.Components.Leds;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Content;
 using ZennoRa.Services.Database;
 using ZennoRa.Services.Theme;

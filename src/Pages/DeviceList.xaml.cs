@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using Json;
 using ZennoRa.Components;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Content;
 using ZennoRa.Services.Database;
 using ZennoRa.Services.LedCodes.Events;

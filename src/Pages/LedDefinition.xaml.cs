@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Views;
 using PelleDex.Modules.LedCodes.Models;
 using ZennoRa.Components.Leds;
@@ -69,8 +68,8 @@ public partial class LedDefinition : ContentPage
         }
         // Reset precedes spawning so a page that reappears does not duplicate filters.
         LedFilterDisplay.Reset();
-        LedFilterDisplay.SpawnLedFilters(ledInstances, loadDefault: true);
-        LedFilterDisplay.FillFilters(selectedLeds, this.Device, loadDefault: true);
+        LedFilterDisplay.SpawnLedFilters(ledInstances, preview: true);
+        LedFilterDisplay.FillFilters(selectedLeds, this.Device, preview: true);
         LedFilterDisplay.StartBlinkingAnimation(this, LedPanel);
 
         // Clearing first keeps a fresh recognizer from stacking on every appearance, which would

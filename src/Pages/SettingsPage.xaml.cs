@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
 using ZennoRa.Components;
 using ZennoRa.Services.Api;

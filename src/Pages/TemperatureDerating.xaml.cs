@@ -7,7 +7,8 @@ using Microsoft.Maui.Accessibility;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using static ZennoRa.Components.CustomToggle.CustomToggle;
-using static ZennoRa.Services.TemperatureDerating.Constants;
+using ZennoRa.Services.TemperatureDerating.Constants;
+using DeviceType = ZennoRa.Services.TemperatureDerating.Constants.DeviceType;
 using static ZennoRa.Services.TemperatureDerating.Services.TemperatureDeratingService;
 
 namespace ZennoRa.Pages

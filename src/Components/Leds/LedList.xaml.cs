@@ -1,9 +1,9 @@
-using CommunityToolkit.Maui.Animations;
 using CommunityToolkit.Maui.Views;
 using System.Globalization;
 using PelleDex.Modules.LedCodes.Models;
 using ZennoRa.Pages;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Database;
 
 namespace ZennoRa.Components.Leds;
@@ -76,7 +76,7 @@ public partial class LedList : Grid
 			var ledPanel = InitializeLedListLine(_definitions[i]);
 			Add(ledPanel);
 			// count always equals i here, so each panel gets the row it just added.
-			SetRow(ledPanel, count);
+			Grid.SetRow(ledPanel, count);
 			ledPanel.RowDefinition = rowDef;
 			_ledPanels.Add(_definitions[i], ledPanel);
 			++count;

@@ -1,8 +1,8 @@
 using PelleDex.Modules.LedCodes.Models;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Content;
 using ZennoRa.Services.Theme;
-using ZennoRa.ViewModels;
 using Color = Microsoft.Maui.Graphics.Color;
 using Grid = Microsoft.Maui.Controls.Grid;
 using Style = Microsoft.Maui.Controls.Style;

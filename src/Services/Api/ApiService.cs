@@ -1,6 +1,7 @@
 using System.Net.Http.Json;
 using ZennoRa.Services.Api.Models;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Database;
 using ZennoRa.Services.Database.Models;
 

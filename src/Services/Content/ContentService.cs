@@ -1,6 +1,7 @@
 using PelleDex.Modules.LedCodes.Models;
 using ZennoRa.Services.Api;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Database;
 
 namespace ZennoRa.Services.Content;

@@ -1,8 +1,8 @@
 using System.Linq.Expressions;
 using SQLite;
 using PelleDex.Modules.LedCodes.Models;
-using ZennoRa.helpers;
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 using ZennoRa.Services.Database.Models;
 
 namespace ZennoRa.Services.Database;

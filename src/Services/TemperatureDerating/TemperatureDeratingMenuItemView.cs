@@ -1,14 +1,7 @@
 using Microsoft.Maui.Controls.Shapes;
-using ZennoRa.helpers;
-using ZennoRa.Models;
-using ZennoRa.Plugins.Sentry;
-using ZennoRa.Resources.Languages;
 using ZennoRa.Services.Api;
 using ZennoRa.Services.Database.Models;
 using ZennoRa.Services.Theme;
-using ZennoRa.Styles;
-using ZennoRa.Views.Customs.Pickers;
-using static ZennoRa.Services.Api.ApiResponse;
 
 namespace ZennoRa.Services.TemperatureDerating
 {

@@ -1,4 +1,5 @@
 using ZennoRa.Services.Common.Models;
+using Device = ZennoRa.Services.Common.Models.Device;
 
 namespace ZennoRa.Services.LedCodes.Events
 {
