@@ -28,7 +28,7 @@ public class ApiService
     {
         _client = new HttpClient
         {
-            BaseAddress = new Uri(ApiUrl)
+            BaseAddress = new Uri(Environment.GetEnvironmentVariable("TOOLKIT_API_URL") ?? ApiUrl)
         };
 
         _client.DefaultRequestHeaders.Accept.Add(
