@@ -53,7 +53,6 @@ public partial class SettingsPage : ContentPage
     {
         UpdateButton.IsEnabled = false;
         StatusLabel.Text = "Checking updates...";
-        SetUpdateStatus(UpdateStatus.Initial);
 
         if (update == null)
         {
@@ -67,6 +66,7 @@ public partial class SettingsPage : ContentPage
             }
             StatusLabel.Text = "Checking for Updates...";
         }
+        SetUpdateStatus(UpdateStatus.Initial);
 
         if (update != null)
         {
@@ -118,6 +118,8 @@ public partial class SettingsPage : ContentPage
         {
             var apiService = new ApiService();
             await apiService.UpdateInfo(false);
+            update = await AppDatabase.Instance.LastUpdate();
+            AppVersionLabel.Text = "Content version: " + update.Version;
             SetUpdateStatus(UpdateStatus.Updated);
         }
         catch (Exception)
