@@ -87,6 +87,7 @@ public partial class LedDefinition : ContentPage
         SolutionContentLabel.Text = Solution;
         DeviceLabel.Text = DeviceName;
         DeviceSubtitleLabel.Text = DeviceSubTitle;
+        LinksLabel.Text = Link;
     }
 
     protected override void OnDisappearing()
