@@ -106,6 +106,8 @@ namespace ZennoRa.Pages
                     // DedicatedChargers uses the inverter derating table, and ShoreCurrentChargers
                     // uses the dedicated-charger table.
                     _currentDictionary = InvertersDeratingPercentage;
+                    // The derated power follows the table at the lowest temperature from the start.
+                    OperatingTemperatureSlider.SlideEvent.Invoke(OperatingTemperatureSlider.Minimum);
                     break;
                 case TemperatureDeratingMenuItemType.ShoreCurrentChargers:
                     DeratedCurrentSection.IsVisible = true;
