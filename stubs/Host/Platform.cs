@@ -155,7 +155,7 @@ public sealed class PhoneDevice : IDeviceInfo
     public Version Version => new(14, 0);
     public DevicePlatform Platform => DevicePlatform.Android;
     public DeviceIdiom Idiom => DeviceIdiom.Phone;
-    public DeviceType DeviceType => DeviceType.Virtual;
+    public DeviceType DeviceType => DeviceType.Physical;
 }
 
 /// <summary>The app's identity and the phone's system theme, Light until the host is told otherwise.</summary>
