@@ -53,6 +53,7 @@ public partial class SettingsPage : ContentPage
     {
         UpdateButton.IsEnabled = false;
         StatusLabel.Text = "Checking updates...";
+        SetUpdateStatus(UpdateStatus.Initial);
 
         if (update == null)
         {
@@ -64,9 +65,9 @@ public partial class SettingsPage : ContentPage
                 await apiService.UpdateInfo(false);
                 update = await database.LastUpdate();
             }
+            SetUpdateStatus(UpdateStatus.Initial);
             StatusLabel.Text = "Checking for Updates...";
         }
-        SetUpdateStatus(UpdateStatus.Initial);
 
         if (update != null)
         {

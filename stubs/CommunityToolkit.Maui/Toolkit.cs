@@ -3,7 +3,6 @@
 using CommunityToolkit.Maui.Behaviors;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Behaviors")]
-[assembly: XmlnsDefinition("http://schemas.microsoft.com/dotnet/2022/maui/toolkit", "CommunityToolkit.Maui.Views")]
 
 namespace CommunityToolkit.Maui
 {

@@ -12,10 +12,6 @@ namespace Mopups.Animations
 {
     public enum MoveAnimationOptions
     {
-        Center,
-        Left,
-        Right,
-        Top,
         Bottom
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Sentry.Maui package, which no registry here serves. The crash-report service is
-// not reached from here: the options are applied and kept, and nothing is sent.
+// not reached from here: the options are applied, and nothing is sent.
 namespace Sentry.Maui
 {
     public class SentryMauiOptions : SentryOptions
@@ -13,7 +13,6 @@ namespace Sentry.Maui
         {
             var options = new SentryMauiOptions();
             configureOptions(options);
-            builder.Services.AddSingleton(options);
             return builder;
         }
     }

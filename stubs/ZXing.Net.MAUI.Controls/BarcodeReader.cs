@@ -2,15 +2,9 @@
 // device: CameraBarcodeReaderView raises BarcodesDetected with whatever codes the camera hands it.
 namespace ZXing.Net.Maui
 {
-    [Flags]
     public enum BarcodeFormats
     {
-        None = 0,
-        QrCode = 1,
-        DataMatrix = 2,
-        Aztec = 4,
-        Pdf417 = 8,
-        TwoDimensional = QrCode | DataMatrix | Aztec | Pdf417
+        TwoDimensional
     }
 
     public class BarcodeReaderOptions

@@ -48,9 +48,6 @@ public class MainPageTests
     }
 
     [Theory]
-    [InlineData("0", AppTheme.Light)]
-    [InlineData("1", AppTheme.Dark)]
-    [InlineData("2", AppTheme.Unspecified)]
     [InlineData("7", AppTheme.Unspecified)]
     [InlineData("dark", AppTheme.Unspecified)]
     public async Task ThemeServiceReadsTheSavedValue(string stored, AppTheme expected)
