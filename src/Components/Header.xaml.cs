@@ -19,10 +19,9 @@ public partial class Header
             onTitleChanged);
 
     /// <summary>
-    /// Registered under the name "ShowSettings" and read by the ShowSettings property; true shows
-    /// the settings icon.
+    /// True shows the settings icon.
     /// </summary>
-    public static readonly BindableProperty HideSettingsProperty =
+    public static readonly BindableProperty ShowSettingsProperty =
         BindableProperty.Create("ShowSettings", typeof(bool), typeof(Header), false);
 
     public static readonly BindableProperty ShowQrProperty =
@@ -62,8 +61,8 @@ public partial class Header
 
     public bool ShowSettings
     {
-        get => (bool)GetValue(HideSettingsProperty);
-        set => SetValue(HideSettingsProperty, value);
+        get => (bool)GetValue(ShowSettingsProperty);
+        set => SetValue(ShowSettingsProperty, value);
     }
 
     public bool ShowQr

@@ -333,8 +333,8 @@ namespace ZennoRa.Components
                     Margin = new Thickness(3)
                 };
 
-                // Only the selected layout sets this field, so StartBlinkingAnimation finds no
-                // ellipse for a display that has never been selected.
+                // Both layouts set this field to the dot they show, so StartBlinkingAnimation
+                // blinks the dot on screen.
                 ellipse = ellipseC;
 
                 var image = new ZennoRa.Components.Icon()
@@ -395,7 +395,7 @@ namespace ZennoRa.Components
                     HeightRequest = 30
                 };
 
-                var ellipse = new Ellipse()
+                ellipse = new Ellipse()
                 {
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.Center,

@@ -35,7 +35,7 @@ namespace ZennoRa.Components
 
             PropertyChanged += (sender, e) =>
             {
-                if (e.PropertyName == nameof(IsVisible))
+                if (e.PropertyName == nameof(IsVisible) || e.PropertyName == nameof(Window))
                 {
                     StartAnimation();
                 }
@@ -56,7 +56,9 @@ namespace ZennoRa.Components
                       // start.
                       double parentWidth = Width;
             
-                      while (IsVisible) // Keep animating while the parent is visible
+                      // Keep animating while the parent is visible and on a window; a page that is
+                      // popped takes the bar off its window, and putting it back starts the loop again.
+                      while (IsVisible && Window != null)
                       {
                           // Moving the runner one full width left hides it before each sweep
                           // begins.

@@ -24,6 +24,8 @@ public class VoltageDropTests
         Assert.Contains("70 | 2.6 | 46.8", dc);
         Assert.Contains("1 | 204.2 | 0", dc);
         Assert.Contains("<voltage_selector_blue.png>", dc);
+        // The phone is light, and so is the info icon beside the safety note.
+        Assert.Contains("<icon_info_button_default_light_theme.png> | Voltage drop above 3%", dc);
         Assert.Contains("AC - 1 Phase | AC - 3 Phase", run.ScreenAfter("tap DC"));
 
         var ac = run.ScreenAfter("tap AC - 1 Phase");

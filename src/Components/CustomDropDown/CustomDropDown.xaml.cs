@@ -119,8 +119,11 @@ public partial class CustomDropDown : ContentView
             returnType: typeof(string),
             declaringType: typeof(CustomDropDown),
             defaultValue: null,
-            defaultBindingMode: BindingMode.OneWay,
-            propertyChanged: null
+            defaultBindingMode: BindingMode.TwoWay,
+            // Tells the list binding to re-read FilteredOptions, so the new selection leaves the
+            // list, whether the setter or a binding set it.
+            propertyChanged: (bindable, oldValue, newValue) =>
+                ((CustomDropDown)bindable).OnPropertyChanged(nameof(FilteredOptions))
         );
 
     public ObservableCollection<string> Options
@@ -135,9 +138,6 @@ public partial class CustomDropDown : ContentView
         set
         {
             SetValue(SelectedOptionProperty, value);
-            // Tells the list binding to re-read FilteredOptions, so the new selection leaves the
-            // list.
-            OnPropertyChanged(nameof(FilteredOptions));
         }
     }
 

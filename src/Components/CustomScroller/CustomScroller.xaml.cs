@@ -58,6 +58,8 @@ public partial class CustomScroller : ContentView, INotifyPropertyChanged
     public async void OnContentPageAppeared()
     {
         AppTheme themeResult = await ThemeService.LoadTheme();
+        // A warning or error row keeps its coloured icon; only the default icon follows the theme.
+        if (CurrentIndicatorColor is "Orange" or "Red") return;
 
         // If no theme has been saved, the icon follows the system's requested theme.
         if (themeResult == AppTheme.Unspecified)
@@ -405,9 +407,9 @@ public partial class CustomScroller : ContentView, INotifyPropertyChanged
         Application.Current.Resources.TryGetValue("StateWarning", out var stateWarning);
         Application.Current.Resources.TryGetValue("StateError", out var stateError);
             
-        // This expects DropPercentage to hold a number. That means the drop list must be populated
-        // before rows are selected by scrolling or SelectEntry.
-        double dropPercentage = double.Parse(currentItem.DropPercentage);
+        // A row whose drop is not supplied yet holds an empty string and leaves the indicator as
+        // it is.
+        if (!double.TryParse(currentItem.DropPercentage, out double dropPercentage)) return;
 
         // Logic for dependent color change. Warning for 3-4.9 %. Error for > 4.9 %. Default for the rest.        
         if (dropPercentage >= 3 && dropPercentage <= 4.9)
@@ -439,8 +441,9 @@ public partial class CustomScroller : ContentView, INotifyPropertyChanged
             {
                 VoltageIndicator.Source = "voltage_selector_blue.png";
                 InfoLabel.TextColor = (Color)buttonDefault;
-                InfoIcon.Source = "icon_info_button_default_dark_theme.png";
                 CurrentIndicatorColor = "Default";
+                // Sets the default icon of the current theme.
+                OnContentPageAppeared();
             }
         }
     }

@@ -19,7 +19,8 @@ public class CustomSlider : Slider
     }
 
     public static readonly BindableProperty ValueRangeProperty =
-    BindableProperty.Create(nameof(ValueRange), typeof(List<double>), typeof(CustomSlider), new List<double>());
+    BindableProperty.Create(nameof(ValueRange), typeof(List<double>), typeof(CustomSlider),
+        defaultValueCreator: bindable => new List<double>());
 
     public List<double> ValueRange
     {

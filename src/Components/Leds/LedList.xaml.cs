@@ -66,6 +66,9 @@ public partial class LedList : Grid
 	{
 		RowDefinitions = [];
 		var count = 0;
+		// PopulateList gives every population a new map, so a load that finds another map after a
+		// pause stops there.
+		var ledPanels = _ledPanels;
 		// Pauses 50 ms after every third panel so the UI thread can render between batches on long
 		// lists.
 		for (var i = 0; i < _definitions.Count; ++i)
@@ -84,6 +87,7 @@ public partial class LedList : Grid
 			if (count % 3 == 0)
 			{
 				await Task.Delay(50);
+				if (ledPanels != _ledPanels) return;
 			}
 		}
 

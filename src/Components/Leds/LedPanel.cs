@@ -234,7 +234,7 @@ public class LedPanel : Frame
 
         _device.GetLedStructure().ForEach(structure =>
         {
-            int realPosition = structure.LedPosition >= 4 ? ((structure.LedPosition + 1) % columnsCount) : structure.LedPosition;
+            int realPosition = structure.LedPosition >= 4 ? structure.LedPosition % 4 : structure.LedPosition;
             if ((realPosition + 1) >= rowsCount)
             {
                 rowsCount = realPosition + 1;
