@@ -22,7 +22,7 @@ public partial class DeviceLeds : ContentPage
     /// <summary>
     /// Recently viewed list of Definitions on this device
     /// </summary>
-    private List<double> RecentDefinitions;
+    private List<double> RecentDefinitions = [];
 
     /// <summary>
     /// One blink cycle lasts 1600 ms and the callback runs every 100 ms, so a 16-character sequence
@@ -102,6 +102,10 @@ public partial class DeviceLeds : ContentPage
         // Blink animations are committed by name, so they are stopped by name here. The per-LED
         // names run from 0 up to the device's LED count.
         this.AbortAnimation("BlinkPreviewSequence");
+        // The recent list starts blinking again when the page reappears and rebuilds it.
+        this.AbortAnimation("RecentBlinking");
+        // OnAppearing subscribes again while content is still not preloaded.
+        ContentService.onContentPreloaded -= LoadDeviceData;
 
         for (var i = 0; i < _maxLedCount; i++)
         {
@@ -209,9 +213,10 @@ public partial class DeviceLeds : ContentPage
 
     private async Task<bool> UpdateRecentList()
     {
-        // Definitions are kept in the order of Definitions and then reversed; the order of
-        // RecentDefinitions is not used here.
-        var definitions = Definitions.Where(definition => RecentDefinitions.Contains(definition.Id));
+        // Definitions are put in the reverse order of RecentDefinitions and then reversed, so the
+        // most recently viewed comes first.
+        var definitions = Definitions.Where(definition => RecentDefinitions.Contains(definition.Id))
+            .OrderByDescending(definition => RecentDefinitions.IndexOf(definition.Id));
         // Reverse order
         List<Definition> recentDefinitions = definitions.ToList();
         recentDefinitions.Reverse();
@@ -355,6 +360,7 @@ public partial class DeviceLeds : ContentPage
         // The shared animation list is passed in so this panel's LED previews join the recent
         // blink animation.
         var ledPanel = new LedPanel(definition, _device, _leds, _ledAnimationDatas, false);
+        _ledLineFrames[definition] = ledPanel;
 
         ledPanel.onArrowClick += async () =>
         {

@@ -36,10 +36,16 @@ namespace ZennoRa.Pages
             }
             else
             {
-                // AssemblePage runs later, once the database signals it is ready. Each appearance
-                // before then adds another handler.
+                // AssemblePage runs later, once the database signals it is ready. OnDisappearing
+                // removes the handler, so each appearance adds one.
                 ContentService.onDatabaseInitiated += AssemblePage;
             }
+        }
+
+        protected override void OnDisappearing()
+        {
+            ContentService.onDatabaseInitiated -= AssemblePage;
+            base.OnDisappearing();
         }
         public async void AssemblePage()
         {
@@ -137,10 +143,9 @@ namespace ZennoRa.Pages
 
             RecentDevicesListLayout.Children.Clear();
 
-            foreach (var deviceId in RecentDeviceList)
+            // A saved id that no longer matches a loaded device is skipped, but kept in the list.
+            foreach (var deviceId in RecentDeviceList.Where(id => Devices.Any(device => device.Id == id)))
             {
-                // First throws if a saved id no longer matches a loaded device, which aborts the
-                // whole rebuild. The load path catches that; the tap path does not.
                 DevicePanel devicePanel = new DevicePanel(Devices.First<Device>(device => device.Id == deviceId));
                 devicePanel.ProductItemTapped += DevicePanelTappedFunction;
                 RecentDevicesListLayout.Children.Add(devicePanel);

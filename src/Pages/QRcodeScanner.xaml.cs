@@ -61,7 +61,6 @@ public partial class QRcodeScanner
                 PreviousState = State;
             }, 0, 10);
 
-        animation.Commit(this, "QrUpdateThread", _animationRate, _animationLength, Easing.Linear, (v, c) => { }, () => true);
         InitializeOverlayFrame();
     }
 
@@ -93,6 +92,8 @@ public partial class QRcodeScanner
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        // The poll runs while the page is shown; OnDisappearing stops it.
+        animation.Commit(this, "QrUpdateThread", _animationRate, _animationLength, Easing.Linear, (v, c) => { }, () => true);
 
         try
         {
@@ -110,6 +111,12 @@ public partial class QRcodeScanner
         }
 
         UpdateFrame(State);
+    }
+
+    protected override void OnDisappearing()
+    {
+        this.AbortAnimation("QrUpdateThread");
+        base.OnDisappearing();
     }
 
     void InitializeOverlayFrame()

@@ -32,7 +32,8 @@ public partial class SettingsPage : ContentPage
             ThemeToggles.Select(CurrentTheme.ToString());
         }
         
-        ThemeToggles.onSelect += toggle =>
+        // Assigned, not added, so appearing again does not stack another handler.
+        ThemeToggles.onSelect = toggle =>
         {
             switch (toggle)
             {
@@ -84,7 +85,9 @@ public partial class SettingsPage : ContentPage
         var isContentDone = ContentService.isReady;
         if (!isContentDone)
         {
-            ContentService.onDatabaseInitiated += InitializeTheme;
+            // The database may be up already while the content still loads.
+            if (ContentService.isDbReady) InitializeTheme();
+            else ContentService.onDatabaseInitiated += InitializeTheme;
             ContentService.onContentLoaded += InitializeUpdate;
         }
         else
@@ -98,6 +101,9 @@ public partial class SettingsPage : ContentPage
 
     protected override void OnDisappearing()
     {
+        // OnAppearing subscribes again while content is still not ready.
+        ContentService.onDatabaseInitiated -= InitializeTheme;
+        ContentService.onContentLoaded -= InitializeUpdate;
         Mopups.Services.MopupService.Instance.PopAllAsync();
     }
 

@@ -20,6 +20,7 @@ namespace ZennoRa.Pages
         public ReactiveProperty<DeviceType> SelectedDevice { get; } = new ReactiveProperty<DeviceType>(DeviceType.Inverter);
 
         private bool _additionalFlag;
+        private bool _ratedPowerLabelsShrunk;
 
         public TemperatureDerating(TemperatureDeratingMenuItem item)
         {
@@ -144,10 +145,11 @@ namespace ZennoRa.Pages
             Header.OnContentPageAppeared();
 
             // On displays 760 pixels wide or less, the rated power labels are shrunk to 90%, so
-            // the two values can fit on one row; the shrink is applied again each time the page
-            // appears.
-            if (DeviceDisplay.MainDisplayInfo.Width <= 760)
+            // the two values can fit on one row; the shrink is applied on the first appearance
+            // only.
+            if (DeviceDisplay.MainDisplayInfo.Width <= 760 && !_ratedPowerLabelsShrunk)
             {
+                _ratedPowerLabelsShrunk = true;
                 foreach (var child in RatedPowerContainer.Children)
                 {
                     if (child is Microsoft.Maui.Controls.Label label)

@@ -13,6 +13,8 @@ public partial class TemperatureDeratingMenu : ContentPage
                      new TemperatureDeratingMenuItem("Chargers", 2)
 		};
 
+    private bool _isNavigating;
+
 	public TemperatureDeratingMenu()
 	{
         // Hides the NavigationPage bar so only the custom Header (title and back button) shows,
@@ -46,10 +48,13 @@ public partial class TemperatureDeratingMenu : ContentPage
         }
     }
 
-    private void OnMenuItemTapped(object sender, TemperatureDeratingMenuItem.TemperatureDeratingMenuItemTappedEventArgs eventArgs)
+    private async void OnMenuItemTapped(object sender, TemperatureDeratingMenuItem.TemperatureDeratingMenuItemTappedEventArgs eventArgs)
     {
-        // The push is not awaited, so a fast double tap can open two pages.
-        Navigation.PushAsync(new TemperatureDerating(eventArgs.Item), false);
+        // A tap while a push is still running is ignored, so a fast double tap opens one page.
+        if (_isNavigating) return;
+        _isNavigating = true;
+        await Navigation.PushAsync(new TemperatureDerating(eventArgs.Item), false);
+        _isNavigating = false;
     }
 
     #endregion

@@ -61,6 +61,27 @@ public class StatusDefinitionsTests
         Assert.DoesNotContain("[Reset", twoLeds);
     }
 
+    [Fact]
+    public void StoredRecentsThatNoLongerFitLeaveThePagesWorking()
+    {
+        // A recent device that the content no longer holds, and a recent definition list that is
+        // not the object the app saves.
+        var data = HostRun.NewDataFolder();
+        File.WriteAllText(Path.Combine(data, "preferences.json"), JsonSerializer.Serialize(new Dictionary<string, string>
+        {
+            ["RecentDeviceListStorage"] = """{"RecentDeviceListStorage":[99,1]}""",
+            ["RecentDefinitionStorage2"] = "[201]"
+        }));
+        using var run = new HostRun(data);
+        run.Send("tap Status Definitions", "tap Battery Charger BC 12/25", "tap Charging", "tap Return back icon");
+        Assert.Equal(0, run.End());
+
+        Assert.Contains("Recent\n<image> | Inverter Charger IC 3000", run.ScreenAfter("tap Status Definitions"));
+        Assert.Contains("[DeviceLeds]", run.ScreenAfter("tap Battery Charger BC 12/25"));
+        Assert.Contains("LED Definitions - Recent (1)", run.ScreenAfter("tap Return back icon"));
+        Assert.DoesNotContain("(app error)", run.Log);
+    }
+
     private static readonly JsonSerializerOptions Api = new(JsonSerializerDefaults.Web);
 
     [Fact]
