@@ -22,7 +22,10 @@ public class DecimalParser
             normalizedInput = input.Replace(',', '.');
         }
 
-        // Returns false when the number written is not convertible to a decimal value.
-        return double.TryParse(normalizedInput, NumberStyles.AllowDecimalPoint, currentCulture, out voltage);
+        // Returns false when the number written is not convertible to a decimal value. Spaces
+        // around it are allowed; a sign is not.
+        return double.TryParse(normalizedInput,
+            NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite,
+            currentCulture, out voltage);
     }
 }
