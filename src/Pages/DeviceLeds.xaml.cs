@@ -213,13 +213,11 @@ public partial class DeviceLeds : ContentPage
 
     private async Task<bool> UpdateRecentList()
     {
-        // Definitions are put in the reverse order of RecentDefinitions and then reversed, so the
-        // most recently viewed comes first.
+        // Definitions follow the order of RecentDefinitions, so the most recently viewed comes
+        // first.
         var definitions = Definitions.Where(definition => RecentDefinitions.Contains(definition.Id))
-            .OrderByDescending(definition => RecentDefinitions.IndexOf(definition.Id));
-        // Reverse order
+            .OrderBy(definition => RecentDefinitions.IndexOf(definition.Id));
         List<Definition> recentDefinitions = definitions.ToList();
-        recentDefinitions.Reverse();
 
         RecentLedList.Children.Clear();
 

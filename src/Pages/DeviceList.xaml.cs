@@ -144,9 +144,9 @@ namespace ZennoRa.Pages
             RecentDevicesListLayout.Children.Clear();
 
             // A saved id that no longer matches a loaded device is skipped, but kept in the list.
-            foreach (var deviceId in RecentDeviceList.Where(id => Devices.Any(device => device.Id == id)))
+            foreach (var device in RecentDeviceList.Select(id => Devices.FirstOrDefault(device => device.Id == id)).Where(device => device != null))
             {
-                DevicePanel devicePanel = new DevicePanel(Devices.First<Device>(device => device.Id == deviceId));
+                DevicePanel devicePanel = new DevicePanel(device);
                 devicePanel.ProductItemTapped += DevicePanelTappedFunction;
                 RecentDevicesListLayout.Children.Add(devicePanel);
             }
