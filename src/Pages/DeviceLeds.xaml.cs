@@ -364,18 +364,18 @@ public partial class DeviceLeds : ContentPage
         {
             // Both tap targets open the detail page and mark the line as selected.
             Navigation.PushAsync(new LedDefinition(_device, definition, ledPanel), false);
-            LedStatesCell_OnCLicked(definition);
+            LedStatesCell_OnClicked(definition);
         };
 
         ledPanel.onPanelClick += async () =>
         {
             Navigation.PushAsync(new LedDefinition(_device, definition, ledPanel), false);
-            LedStatesCell_OnCLicked(definition);
+            LedStatesCell_OnClicked(definition);
         };
         return ledPanel;
     }
 
-    private void LedStatesCell_OnCLicked(Definition ledCode)
+    private void LedStatesCell_OnClicked(Definition ledCode)
     {
         // Only one line is selected at a time; the previous one is unselected first.
         _currentFrame?.UnSelect();

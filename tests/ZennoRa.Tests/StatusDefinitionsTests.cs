@@ -91,7 +91,7 @@ public class StatusDefinitionsTests
             """{"id":105,"title":"Overload warning","subtitle":"","error_level_id":2,"error_level_name":"Warning","device_id":1,"links":"https://x.example/a","ledStates":[{"led_id":5,"led_blink_state_id":2},{"led_id":6,"led_blink_state_id":4}]}""",
             Api)!;
 
-        var definition = Definition.ConvertNetworkDefintion(sent);
+        var definition = Definition.ConvertNetworkDefinition(sent);
 
         Assert.Equal("5-2,6-4,", definition.formattedLedStates);
         Assert.Equal(2, definition.ErrorId);

@@ -218,13 +218,13 @@ public partial class LedList : Grid
 			var matchCount = 0;
 			// A count mismatch is rejected early. For example, selecting {1, 2} never matches a
 			// panel lit at {1, 2, 3}.
-			if (panel.activatedLedPositoins.Count != selectedLedPositions.Count)
+			if (panel.activatedLedPositions.Count != selectedLedPositions.Count)
 			{
 				ShowPanel(panel, false);
 				continue;
 			}
 
-			panel.activatedLedPositoins.ForEach(activePos =>
+			panel.activatedLedPositions.ForEach(activePos =>
 			{
 				selectedLedPositions.ForEach(selectedLedPos =>
 				{

@@ -62,7 +62,7 @@ public class LedPanel : Frame
 
     public Icon _arrowButton;
     public RowDefinition RowDefinition;
-    public List<int> activatedLedPositoins;
+    public List<int> activatedLedPositions;
     public bool IsInViewPort = true;
     public bool isHidden = false;
     public Style LedPreviewStyle;
@@ -86,7 +86,7 @@ public class LedPanel : Frame
 
         Definition = definition;
 
-        activatedLedPositoins = new List<int>();
+        activatedLedPositions = new List<int>();
 
         Padding = new Thickness(16);
 
@@ -253,7 +253,7 @@ public class LedPanel : Frame
         }
 
 
-        activatedLedPositoins = new List<int>();
+        activatedLedPositions = new List<int>();
         foreach (var state in Definition.GetLedStates())
         {
             var ellipse = new Microsoft.Maui.Controls.Shapes.Ellipse
@@ -286,10 +286,10 @@ public class LedPanel : Frame
             if (ledStructure != null)
             {
                 // States above 1 count as lit, so their positions are recorded in
-                // activatedLedPositoins.
+                // activatedLedPositions.
                 if (state.LedBlinkStateId > 1)
                 {
-                    activatedLedPositoins.Add(ledStructure.LedPosition);
+                    activatedLedPositions.Add(ledStructure.LedPosition);
                 }
                 Grid.SetColumn(ellipse, (int)Math.Floor(ledStructure.LedPosition / 4d));
                 Grid.SetRow(ellipse, ledStructure.LedPosition % 4);

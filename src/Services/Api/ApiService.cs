@@ -68,7 +68,7 @@ public class ApiService
 
         var definitions = new List<Definition>();
 
-        info.Definitions.ForEach(def => { definitions.Add(Definition.ConvertNetworkDefintion(def)); });
+        info.Definitions.ForEach(def => { definitions.Add(Definition.ConvertNetworkDefinition(def)); });
 
         await database.Connection.InsertAllAsync(definitions);
 

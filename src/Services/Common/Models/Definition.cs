@@ -36,10 +36,10 @@ namespace ZennoRa.Services.Common.Models
 
         public List<LedState> GetLedStates()
         {
-            List<LedState> LetStates = new List<LedState>();
+            List<LedState> ledStates = new List<LedState>();
             // Only the empty string returns early. A null value reaches Split and throws.
             if (this.formattedLedStates == "")
-                return LetStates;
+                return ledStates;
             string[] list = this.formattedLedStates.Split(',');
             for (int index = 0; index < list.Length; ++index)
             {
@@ -50,10 +50,10 @@ namespace ZennoRa.Services.Common.Models
                 {
                     ledState.LedId = int.Parse(list[index].Split('-')[0]);
                     ledState.LedBlinkStateId = int.Parse(list[index].Split('-')[1]);
-                    LetStates.Add(ledState);
+                    ledStates.Add(ledState);
                 }
             }
-            return LetStates;
+            return ledStates;
         }
         public List<LedDisplayData> GetListLedDisplayData()
         {
@@ -77,7 +77,7 @@ namespace ZennoRa.Services.Common.Models
             return ledDisplayDataList;
         }
 
-        public static Definition ConvertNetworkDefintion(NetworkDefinition def)
+        public static Definition ConvertNetworkDefinition(NetworkDefinition def)
         {
             Definition definition = new Definition();
             definition.Id = def.Id;

@@ -6,7 +6,7 @@ using PelleDex.Modules.LedCodes.Models;
 namespace ZennoRa.Services.Common.Models
 {
     /// <summary>
-    /// Server shape of a definition, turned into Definition by ConvertNetworkDefintion.
+    /// Server shape of a definition, turned into Definition by ConvertNetworkDefinition.
     /// </summary>
     public class NetworkDefinition
     {
