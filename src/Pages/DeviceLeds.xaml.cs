@@ -91,7 +91,7 @@ public partial class DeviceLeds : ContentPage
 
         _ledAnimationDatas = [];
 
-        LoadRecentDevicesList();
+        LoadRecentDefinitionsList();
 
         InitializeComponent();
         SetChevronSourceAsync();
@@ -346,7 +346,7 @@ public partial class DeviceLeds : ContentPage
         }
 
         UpdateRecentList();
-        SaveRecentDevicesList();
+        SaveRecentDefinitionsList();
     }
 
     /// <summary>
@@ -401,7 +401,7 @@ public partial class DeviceLeds : ContentPage
         OnFilterChanged(new List<int>());
     }
 
-    private void SaveRecentDevicesList()
+    private void SaveRecentDefinitionsList()
     {
         // The JSON wraps the list in an object under the same key used for the preference entry;
         // loading reads it back through that key.
@@ -414,7 +414,7 @@ public partial class DeviceLeds : ContentPage
         Preferences.Set(RecentDefinitionKey + _deviceId, jsonString);
     }
 
-    private void LoadRecentDevicesList()
+    private void LoadRecentDefinitionsList()
     {
         try
         {

@@ -19,7 +19,7 @@ namespace ZennoRa.Pages
         private Dictionary<int, decimal> _currentDictionary;
         public ReactiveProperty<DeviceType> SelectedDevice { get; } = new ReactiveProperty<DeviceType>(DeviceType.Inverter);
 
-        private bool _additionalFlag;
+        private bool _isDeratedCurrentDrag;
         private bool _ratedPowerLabelsShrunk;
 
         public TemperatureDerating(TemperatureDeratingMenuItem item)
@@ -287,22 +287,22 @@ namespace ZennoRa.Pages
 
             var valuesWhenChangingOperatingTemperature = CalculateDeratedValuesRange(temp, RatedPowerSlider.ValueRange, _currentDictionary);
             var wAvailableWattValues = valuesWhenChangingOperatingTemperature["W"];
-            int index2 = -1;
+            int deratedIndex = -1;
             for (int i = 0; i <= wAvailableWattValues.Count - 1; i++)
             {
                 if (tempW == wAvailableWattValues[i])
                 {
-                    index2 = i;
+                    deratedIndex = i;
                     break;
                 }
             }
-            // Index2 stays -1 when the derated watt value is not among the available values; the
+            // deratedIndex stays -1 when the derated watt value is not among the available values; the
             // derated handler ignores negative values, so the derated display is then left
             // unchanged.
-            DeratedPowerSlider.Value = index2;
+            DeratedPowerSlider.Value = deratedIndex;
             // Setting Value alone does not run the derated handler, so it is raised by hand to
             // refresh the derated text and the announcement.
-            DeratedPowerSlider.SlideEvent?.Invoke(index2);
+            DeratedPowerSlider.SlideEvent?.Invoke(deratedIndex);
         }
 
         void BarSliderDeratedPowerSliderValueChanged(double value)
@@ -349,7 +349,7 @@ namespace ZennoRa.Pages
             // Clearing the flag before raising the derated slide event tells the derated handler
             // that the change came from the rated slider, so it leaves RatedCurrentValue.Text as
             // the user's value unless the back-calculated value matches it exactly.
-            _additionalFlag = false;
+            _isDeratedCurrentDrag = false;
             DeratedCurrentSlider.SlideEvent?.Invoke(deratedValue);
             DeratedCurrentSlider.Value = deratedValue;
             
@@ -368,7 +368,7 @@ namespace ZennoRa.Pages
             if(ratedValue <= RatedCurrentSlider.Maximum)
             {
                 Console.WriteLine((RatedCurrentValue.Text == ratedValue.ToString()).ToString() + " " + RatedCurrentValue.Text + " " + ratedValue.ToString());
-                if (RatedCurrentValue.Text == ratedValue.ToString() || _additionalFlag == true)
+                if (RatedCurrentValue.Text == ratedValue.ToString() || _isDeratedCurrentDrag == true)
                 {
                     RatedCurrentValue.Text = ratedValue.ToString();
                 }
@@ -381,7 +381,7 @@ namespace ZennoRa.Pages
             // Every later call counts as a direct drag of the derated slider until the rated
             // handler clears the flag again, so the rated value is then rewritten from the
             // back-calculation.
-            _additionalFlag = true;
+            _isDeratedCurrentDrag = true;
         }
 
         private void OnSelectedDevice(DeviceType selectedDevice)

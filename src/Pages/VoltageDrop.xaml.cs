@@ -45,8 +45,8 @@ public partial class VoltageDrop : ContentPage
         if (DeviceDisplay.MainDisplayInfo.Height < 1400)
         {
             var scrollView = new ScrollView();
-            RowDefinition1.Height = 350;
-            RowDefinition2.Height = 350;
+            InputsRow.Height = 350;
+            ResultsRow.Height = 350;
 
             // MainLayout is moved out of its XAML parent into a ScrollView with fixed row heights,
             // so short screens can scroll instead of squeezing the cards.

@@ -44,7 +44,7 @@ public partial class CustomScroller : ContentView, INotifyPropertyChanged
         ScrollerFooter.SizeChanged += (sender, e) => CalculateIndicatorPosition();
         ScrollerHeading.SizeChanged += (sender, e) => CalculateIndicatorPosition();
 
-        Label2.SizeChanged += (sender, e) => OnLabel2SizeChanged();  // this is used for the calculating the lable if it has to change or not 
+        VoltageDropLabel.SizeChanged += (sender, e) => OnVoltageDropLabelSizeChanged();  // this is used for the calculating the lable if it has to change or not 
 
         CalculateIndicatorPosition();
 
@@ -269,23 +269,23 @@ public partial class CustomScroller : ContentView, INotifyPropertyChanged
     }
     
     //this is for the solution of the labels being to large, this sets it to be able to fit 
-    private void OnLabel2SizeChanged()
+    private void OnVoltageDropLabelSizeChanged()
     {
         if (Device.RuntimePlatform == "iOS")
         {
-            var width = Label2.Width;
+            var width = VoltageDropLabel.Width;
 
             // Check if the width is within the specified range and the label is not already using two lines
             if (width >= 116 && width <= 120 && !_usingTwoLines)
             {
                 _usingTwoLines = true;
-                Label2.Text = "Voltage Drop\n(%)";
+                VoltageDropLabel.Text = "Voltage Drop\n(%)";
             }
             // If the width is outside the specified range and the label is currently using two lines
             else if ((width < 116 || width > 120) && _usingTwoLines)
             {
                 _usingTwoLines = false;
-                Label2.Text = "Voltage Drop (%)";
+                VoltageDropLabel.Text = "Voltage Drop (%)";
             }
         }
     }

@@ -183,7 +183,7 @@ public partial class LedList : Grid
 		panel.IsVisible = show;
 		// Collapses hidden rows to zero height so the remaining panels close up. Visible rows get
 		// 100, the same as the initial row height.
-		panel.RowDefinition.Height = show ? _animationRate : 0;
+		panel.RowDefinition.Height = show ? 100 : 0;
 	}
 
 	/// <summary>

@@ -85,14 +85,14 @@ public class ContentService
     }
 
     // Static access to application resources
-    public static T? GetResource<T>(string className)
+    public static T? GetResource<T>(string resourceKey)
     {
         // Loop through the merged dictionaries to find the resource
         foreach (var mergedDictionary in Application.Current.Resources.MergedDictionaries)
         {
             // Only merged dictionaries are searched, in order, and the first match wins. Keys
             // defined directly in Application.Current.Resources are not found.
-            if (mergedDictionary.TryGetValue(className, out object value))
+            if (mergedDictionary.TryGetValue(resourceKey, out object value))
             {
                 // Throws InvalidCastException if the stored value is not a T.
                 return (T)value;

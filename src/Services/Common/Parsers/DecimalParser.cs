@@ -5,7 +5,7 @@ namespace ZennoRa.Services.Common.Parsers;
 public class DecimalParser
 {
     // Parse the numerical amounts depending on the location, allow dot and comma
-    public static bool TryParseStringToDecimal(string input, out double voltage)
+    public static bool TryParseStringToDecimal(string input, out double result)
     {
         CultureInfo currentCulture = CultureInfo.CurrentCulture;
         string decimalSeparator = currentCulture.NumberFormat.CurrencyDecimalSeparator;
@@ -26,6 +26,6 @@ public class DecimalParser
         // around it are allowed; a sign is not.
         return double.TryParse(normalizedInput,
             NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite,
-            currentCulture, out voltage);
+            currentCulture, out result);
     }
 }
