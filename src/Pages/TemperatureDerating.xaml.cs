@@ -78,7 +78,7 @@ namespace ZennoRa.Pages
                     // case, which the switch does not set.
                     SelectedDevice.Subscribe(deviceType => OnSelectedDevice(deviceType));
                     break;
-                case TemperatureDeratingMenuItemType.DedicatedChargers:
+                case TemperatureDeratingMenuItemType.DedicatedInverters:
                     DeratedCurrentSection.IsVisible = false;
                     RatedCurrentSection.IsVisible = false;
                     DeratedPowerSection.IsVisible = true;
@@ -104,7 +104,7 @@ namespace ZennoRa.Pages
                     DeratedPowerSlider.SlideEvent += BarSliderDeratedPowerSliderValueChanged;
                     DeratedPowerValue.Text = DeratedPowerSlider.Minimum.ToString();
 
-                    // DedicatedChargers uses the inverter derating table, and ShoreCurrentChargers
+                    // DedicatedInverters uses the inverter derating table, and ShoreCurrentChargers
                     // uses the dedicated-charger table.
                     _currentDictionary = InvertersDeratingPercentage;
                     // The derated power follows the table at the lowest temperature from the start.
@@ -185,7 +185,7 @@ namespace ZennoRa.Pages
             {
                 OperatingTemperatureValue.Text = ">" + (OperatingTemperatureSlider.Maximum - 5).ToString();
             }
-            else if (_selectedItem.Type == TemperatureDeratingMenuItemType.DedicatedChargers
+            else if (_selectedItem.Type == TemperatureDeratingMenuItemType.DedicatedInverters
                 && value == OperatingTemperatureSlider.Maximum)
             {
                 OperatingTemperatureValue.Text = ">" + (OperatingTemperatureSlider.Maximum - 5).ToString();
@@ -222,7 +222,7 @@ namespace ZennoRa.Pages
                 DeratedPowerValue.Text = wValue.ToString();
             }
 
-            if (_selectedItem.Type == TemperatureDeratingMenuItemType.DedicatedChargers)
+            if (_selectedItem.Type == TemperatureDeratingMenuItemType.DedicatedInverters)
             {
                 var deratedRange = CalculateDeratedValue((int)value, int.Parse(RatedPowerValueVA.Text), _currentDictionary);
                 double wValue = Math.Round(deratedRange * 0.8);
@@ -243,10 +243,8 @@ namespace ZennoRa.Pages
             }
 
 
-            // Cast 0 is the first DeviceType member, compared here in place of the named value
-            // used elsewhere.
             if ((_selectedItem.Type == TemperatureDeratingMenuItemType.ChargerInverter
-                && (int)SelectedDevice.Value == 0)
+                && SelectedDevice.Value == DeviceType.Charger)
                 || _selectedItem.Type == TemperatureDeratingMenuItemType.ShoreCurrentChargers)
             {
                 var deratedRange = CalculateDeratedValue((int)value, RatedCurrentSlider.Value, _currentDictionary);
@@ -396,10 +394,8 @@ namespace ZennoRa.Pages
                     DeratedPowerSection.IsVisible = false;
                     RatedPowerSection.IsVisible = false;
 
-                    // This case is the Charger branch, so the cast check against 0 here does not
-                    // match while it is running.
                     if (_selectedItem.Type == TemperatureDeratingMenuItemType.ChargerInverter && 
-                        (int)SelectedDevice.Value == 0 && 
+                        SelectedDevice.Value == DeviceType.Charger && 
                         OperatingTemperatureSlider.Value == OperatingTemperatureSlider.Maximum)
                     {
                         OperatingTemperatureValue.Text = OperatingTemperatureSlider.Maximum.ToString();

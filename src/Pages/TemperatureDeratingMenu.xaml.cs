@@ -1,6 +1,7 @@
 using CommunityToolkit.Maui.Behaviors;
 using ZennoRa.Components;
 using ZennoRa.Services.TemperatureDerating;
+using ZennoRa.Services.TemperatureDerating.Constants;
 
 namespace ZennoRa.Pages;
 
@@ -8,9 +9,9 @@ public partial class TemperatureDeratingMenu : ContentPage
 {
 
     private List<TemperatureDeratingMenuItem> items = new List<TemperatureDeratingMenuItem>(){
-		             new TemperatureDeratingMenuItem("Inverter / Chargers", 0),
-                     new TemperatureDeratingMenuItem("Inverters", 1),
-                     new TemperatureDeratingMenuItem("Chargers", 2)
+		             new TemperatureDeratingMenuItem("Inverter / Chargers", TemperatureDeratingMenuItemType.ChargerInverter),
+                     new TemperatureDeratingMenuItem("Inverters", TemperatureDeratingMenuItemType.DedicatedInverters),
+                     new TemperatureDeratingMenuItem("Chargers", TemperatureDeratingMenuItemType.ShoreCurrentChargers)
 		};
 
     private bool _isNavigating;

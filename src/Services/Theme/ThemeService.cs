@@ -100,11 +100,11 @@ namespace ZennoRa.Services.Theme
         {
             AppTheme currentTheme = AppTheme.Unspecified;
 
-            // The default 2 stands for Auto when nothing has been stored yet.
-            int theme = 2;
+            // Auto when nothing has been stored yet.
+            int theme = (int)Models.Theme.Auto;
             try
             {
-                theme = Preferences.Get(ThemeKey, 2);
+                theme = Preferences.Get(ThemeKey, (int)Models.Theme.Auto);
             }
             catch (Exception ex)
             {

@@ -6,6 +6,6 @@ namespace ZennoRa.Services.TemperatureDerating.Constants;
 public static class TemperatureDeratingMenuItemType
 {
     public const int ChargerInverter = 0;
-    public const int DedicatedChargers = 1;
+    public const int DedicatedInverters = 1;
     public const int ShoreCurrentChargers = 2;
 }
