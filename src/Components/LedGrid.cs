@@ -189,7 +189,7 @@ namespace ZennoRa.Components
             BlinkLedStates.Clear();
             statesCopy.ForEach((state) => {
 
-                BlinkLedStates.Add((double)state.Id, state.Sequence);
+                BlinkLedStates.Add(state.Id, state.Sequence);
             });
 
             //convert all sequences to an array

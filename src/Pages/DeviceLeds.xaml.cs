@@ -236,7 +236,6 @@ public partial class DeviceLeds : ContentPage
             RecentLabel.Text = "LED Definitions - Recent (" + recentDefinitions.Count + ")";
             RecentLedList.IsVisible = _selectedFiltersCount == 0 && _isRecentOpened;
             RecentCollapse.IsVisible = _selectedFiltersCount == 0;
-            var visible = RecentLedList.IsVisible;
             StartBlinking(_ledAnimationDatas);
             return true;
         }
@@ -305,10 +304,10 @@ public partial class DeviceLeds : ContentPage
                     : new SolidColorBrush(ledAnimation.ledData.OffColor);
                 ledAnimation.ledPreview.Fill = color;
             }
-        }, 0, (double)largestSequence);
+        }, 0, largestSequence);
 
         animation.Commit(this, "RecentBlinking",
-            length: (uint)_animationLength, repeat: () => true, rate: (uint)_animationRate);
+            length: _animationLength, repeat: () => true, rate: _animationRate);
     }
 
     private void AddToRecents(LedPanel panel)

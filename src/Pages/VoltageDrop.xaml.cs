@@ -115,19 +115,19 @@ public partial class VoltageDrop : ContentPage
         switch (CustomDropDown.SelectedOption)
         {
             case "DC":
-                CustomEntryContentPageA.Text = 100.ToString();
-                CustomEntryContentPageV.Text = 48.ToString();
-                CustomEntryContentPageM.Text = 20.ToString();
+                CustomEntryContentPageA.Text = "100";
+                CustomEntryContentPageV.Text = "48";
+                CustomEntryContentPageM.Text = "20";
                 break;
             case "AC - 1 Phase":
-                CustomEntryContentPageA.Text = 50.ToString();
-                CustomEntryContentPageV.Text = 230.ToString();
-                CustomEntryContentPageM.Text = 10.ToString();
+                CustomEntryContentPageA.Text = "50";
+                CustomEntryContentPageV.Text = "230";
+                CustomEntryContentPageM.Text = "10";
                 break;
             case "AC - 3 Phase":
-                CustomEntryContentPageA.Text = 100.ToString();
-                CustomEntryContentPageV.Text = 400.ToString();
-                CustomEntryContentPageM.Text = 50.ToString();
+                CustomEntryContentPageA.Text = "100";
+                CustomEntryContentPageV.Text = "400";
+                CustomEntryContentPageM.Text = "50";
                 break;
         }
     }

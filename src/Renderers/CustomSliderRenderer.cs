@@ -52,7 +52,6 @@ namespace ZennoRa.Renderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            _ = (CustomSlider)sender;
             UpdateProperties();
         }
 

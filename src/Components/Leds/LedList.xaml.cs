@@ -248,8 +248,6 @@ public partial class LedList : Grid
 	{
 		var viewportHeight = ContainerHeight;
 		var scrollViewPosition = e.ScrollY;
-		var labelsHeight = 0;
-		scrollViewPosition -= labelsHeight;   // remove height of top labels
 
 		foreach (var panelPair in _ledPanels)
 		{
