@@ -294,8 +294,8 @@ namespace ZennoRa.Pages
                     break;
                 }
             }
-            // deratedIndex stays -1 when the derated watt value is not among the available values; the
-            // derated handler ignores negative values, so the derated display is then left
+            // deratedIndex stays -1 when the derated watt value is not among the available values;
+            // the derated handler ignores negative values, so the derated display is then left
             // unchanged.
             DeratedPowerSlider.Value = deratedIndex;
             // Setting Value alone does not run the derated handler, so it is raised by hand to

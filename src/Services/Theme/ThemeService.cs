@@ -104,7 +104,7 @@ namespace ZennoRa.Services.Theme
             int theme = (int)Models.Theme.Auto;
             try
             {
-                theme = Preferences.Get(ThemeKey, (int)Models.Theme.Auto);
+                theme = Preferences.Get(ThemeKey, theme);
             }
             catch (Exception ex)
             {
